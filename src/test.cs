@@ -63,14 +63,14 @@ public class Test
             Console.Out.WriteLine(" test2: isotest test2 n");
             Console.Out.WriteLine(" test3: isotest test3 n");
             Console.Out.WriteLine(" test4: isotest test4 n");
-            Console.Out.WriteLine(" test4: isotest test5 n");
+            Console.Out.WriteLine(" test5: isotest test5 n");
             Console.Out.WriteLine(" client: isotest client n port nodebug");
             Console.Out.WriteLine(" server: isotest server port");
             Console.Out.WriteLine(" tlvlvt: isotest tlvlvt n");
             Console.Out.WriteLine(" license: isotest license licensefileloc");
             Console.Out.WriteLine(" test0800: isotest test0800 n");
             Console.Out.WriteLine(" testlvarx: isotest testlvarx n");
-            Console.Out.WriteLine(" testlvarx: isotest testbitmap n");
+            Console.Out.WriteLine(" testbitmap: isotest testbitmap n");
             Console.Out.WriteLine(" enternetsrv: isotest enternetsrv port");
             Console.Out.WriteLine(" enternetcli: isotest enternetcli n port host");
             Console.Out.WriteLine(" testhcom: isotest testhcom n");
@@ -402,7 +402,7 @@ public class Test
             {
                 ma=iso8583.formatLLPlain(m1);
                 Console.Out.Write("The formatted message='");
-                Console.Out.Write(ma);
+                Console.Out.Write(lib.toString(ma));
                 Console.Out.Write("'");
                 Console.Out.WriteLine();
             }
@@ -1544,7 +1544,7 @@ public class Test
             {
                 ma=iso8583.formatLLPlain(m);
                     Console.Out.WriteLine("The formatted message='");
-                    Console.Out.Write(ma);
+                    Console.Out.Write(lib.toString(ma));
                     Console.Out.WriteLine("'");
                     Console.Out.WriteLine();
             }
