@@ -1299,7 +1299,7 @@ public class Test
 
         int tmpi = actcode;
 
-        ISOField f39=new ISOField(39,""+tmpi, 1, conf);
+        ISOField f39=new ISOField(39,""+tmpi, 0, conf);
         b1.setBit(39, true);
         message.putISOField(f39);
 
