@@ -306,7 +306,7 @@ public class Test
                 Message m2 = new Message(iso8583.parseLLPlain(new MemoryStream(ma)));
                 for(int i2=-3;i2<128;i2++)
                 {
-                    ISOField f=(ISOField)m1.getISOField(i2);
+                    ISOField f=(ISOField)m2.getISOField(i2);
                     if(f!=null && debug)
                         Console.Out.WriteLine("Found field "+i2+"='"+f.getStringValue()+"'");
                 }
@@ -417,7 +417,7 @@ public class Test
                 Message m2 = new Message(iso8583.parseLLPlain(new MemoryStream(ma)));
                 for(int i2=-3;i2<128;i2++)
                 {
-                    ISOField f=(ISOField)m1.getISOField(i2);
+                    ISOField f=(ISOField)m2.getISOField(i2);
                     if(f!=null)
                         Console.Out.WriteLine("Found field "+i2+"='"+f.getStringValue()+"'");
                 }
@@ -880,7 +880,7 @@ public class Test
                 Message m2 = new Message(iso8583.parseLLLLPlain(ins));
                 for(int i2=-3;i2<128;i2++)
                 {
-                    ISOField f=(ISOField)m1.getISOField((int)i2);
+                    ISOField f=(ISOField)m2.getISOField((int)i2);
                     if(f!=null && debug)
                         Console.Out.WriteLine("Found field "+i2+"='"+f.getStringValue()+"'");
                 }
@@ -2533,7 +2533,7 @@ public class Test
                 Message m2 = new Message(iso8583.parseLLPlain(new MemoryStream(ma)));
                 for(int i2=-3;i2<128;i2++)
                 {
-                    ISOField f=(ISOField)m1.getISOField(i2);
+                    ISOField f=(ISOField)m2.getISOField(i2);
                     if(f!=null && debug)
                         Console.Out.WriteLine("Found field "+i2+"='"+f.getStringValue()+"'");
                 }

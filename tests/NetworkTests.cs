@@ -80,6 +80,7 @@ public class NetworkTests : IDisposable
         Assert.True(run(20000, "client", "3", port));
         string o = output();
         Assert.Contains("3 cycles done in", o);
+        Assert.Contains("Found field -1='0110'", o);
         Assert.DoesNotContain("There was error", o);
         MatchCollection sent = Regex.Matches(o, "Sending response (\\d+)" + NL);
         MatchCollection replies = Regex.Matches(o, "response '([^\n]*)'" + NL);
