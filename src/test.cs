@@ -1859,9 +1859,8 @@ public class Test
         {
             port=9000;
         }
-        // The fourth argument is taken as the host name, and the same position is also checked for
-        // "nodebug".
-        if(args != null && args.Length > 3)
+        // The fourth argument is taken as the host name, unless it is "nodebug".
+        if(args != null && args.Length > 3 && !"nodebug".Equals(args[3]))
             host=args[3];
 
         try
@@ -1888,7 +1887,7 @@ public class Test
         try
         {
             soc = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            soc.Connect(new IPEndPoint(IPAddress.Parse(host),port));
+            soc.Connect(host,port);
             ins = new NetworkStream(soc);
             ous = new NetworkStream(soc);
         
@@ -1918,6 +1917,9 @@ public class Test
             if(!"00".Equals(f39.getStringValue()))
             {
                 Console.Out.WriteLine("Invalid login response, terminating..");
+                ous.Close();
+                ins.Close();
+                soc.Close();
                 return;
             }
         }
@@ -1925,6 +1927,9 @@ public class Test
         {
             Console.Out.WriteLine("There was error formatting/sending login message ");
             Console.Out.WriteLine(e.StackTrace);
+            if(ous != null) ous.Close();
+            if(ins != null) ins.Close();
+            if(soc != null) soc.Close();
             return;
         }
         // The pause between login and the first authorization is fixed at 2 seconds, and it is
