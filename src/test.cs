@@ -2253,7 +2253,7 @@ public class Test
         m0110.putISOField(f32);
 
         // approval code
-        string x3 = padTrunc(""+approvalCounter++, 6);
+        string x3 = padTrunc(""+(System.Threading.Interlocked.Increment(ref approvalCounter)-1), 6);
         ISOField f38 = new ISOField(ISOBits.F38_APPR_CODE, x3, conf);
         f0.setBit(ISOBits.F38_APPR_CODE, true);
         m0110.putISOField(f38);
