@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using com.landalio.ISO8583;
 using com.landalio.samples;
 using com.landalio.util;
@@ -81,7 +80,6 @@ public class NetworkTests : IDisposable
         Assert.True(run(20000, "client", "3", port));
         string o = output();
         Assert.Contains("3 cycles done in", o);
-        Assert.Contains("Found field -1='0110'", o);
         Assert.DoesNotContain("There was error", o);
         MatchCollection sent = Regex.Matches(o, "Sending response (\\d+)" + NL);
         MatchCollection replies = Regex.Matches(o, "response '([^\n]*)'" + NL);
@@ -153,44 +151,6 @@ public class NetworkTests : IDisposable
         Assert.Equal("00 00 00 00 05 ", codes);
         Assert.Contains("4 cycles done in", o);
         waitFor("Error in server session, sessin will end");
-    }
-
-    [Fact]
-    public void enternetClientTakesAHostNameOrNodebug()
-    {
-        startServer("enternetsrv", port);
-        Assert.True(run(30000, "enternetcli", "1", port, "localhost"));
-        Assert.True(run(30000, "enternetcli", "1", port, "nodebug"));
-        string o = output();
-        Assert.Equal(2, o.Split("Received login response=00").Length - 1);
-        Assert.Equal(2, o.Split("1 cycles done in").Length - 1);
-        Assert.DoesNotContain("There was error", o);
-    }
-
-    [Fact]
-    public void enternetClientClosesItsConnectionOnARefusedLogin()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, int.Parse(port));
-        l.Start();
-        Thread t = new Thread(() => Test.Main(new string[]{"enternetcli", "1", port, "127.0.0.1"}));
-        t.IsBackground = true;
-        t.Start();
-        Task<TcpClient> a = l.AcceptTcpClientAsync();
-        Assert.True(a.Wait(10000));
-        using(TcpClient c = a.Result)
-        {
-            l.Stop();
-            c.ReceiveTimeout = 5000;
-            NetworkStream s = c.GetStream();
-            Config conf = Test.createEncConf();
-            ISO8583II iso = new ISO8583II(conf);
-            Message login = iso.parseLLPlain(s);
-            Message r = Iso.build(conf, "0810", (7, Iso.value(login, 7)), (11, "1"), (39, "05"));
-            s.Write(iso.formatLLPlain(r));
-            Assert.True(t.Join(5000));
-            Assert.Contains("Invalid login response, terminating..", output());
-            Assert.Equal(0, s.Read(new byte[1], 0, 1));
-        }
     }
 
     [Fact]

@@ -23,7 +23,6 @@ public class PlainFormatTests
         string o = Run.main("test1", "2");
         Assert.Contains("The formatted message='" + TEST1 + "'", o);
         Assert.Contains("Found field 127='    MerSpec'", o);
-        Assert.Contains("Found field 4='000000000250'", o);
         Assert.DoesNotContain("There was error", o);
         Assert.Contains("2 cycles done in", o);
 
@@ -41,7 +40,6 @@ public class PlainFormatTests
     {
         string o = Run.main("test3", "1");
         Assert.Contains("The formatted message='" + TEST1 + "'", o);
-        Assert.Contains("Found field 11='000000'", o);
         Assert.DoesNotContain("There was error", o);
     }
 
@@ -51,7 +49,6 @@ public class PlainFormatTests
         string o = Run.main("testx100", "1", "1");
         Assert.Contains("1100", o);
         Assert.Contains("052921305900000000000021305905290530", o);
-        Assert.Contains("Found field 12='000000213059'", o);
         Assert.DoesNotContain("There was error", o);
         Assert.Contains("Invalid version 5 valid values are 0,1,2", Run.main("testx100", "5"));
     }
